@@ -2,8 +2,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Http;
 
-using Buisness.Core.TravGuestInfo;
-using DataEntites.Model.TravGuestInfo;
 using Resolver;
 using Utilties.Genral;
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="SoldeNor.WebApiApplication" Language="C#" %>
