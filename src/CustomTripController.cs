@@ -28,9 +28,9 @@ namespace SoldeNor.Controllers
         /// Both services are supplied by the container. _tripBooking is stored here but no action
         /// in this class reads it.
         /// </summary>
-        public CustomTripController(ICustomTripService trip, ITripBooking tripBooking) 
+        public CustomTripController(ICustomTripService customTripService, ITripBooking tripBooking) 
         { 
-            _customTripService = trip;
+            _customTripService = customTripService;
             _tripBooking = tripBooking;
         }
 
