@@ -248,7 +248,7 @@ namespace SoldeNor.Controllers
                     TransportType = httpRequest.Form["TransportType"] ?? "",
                     Activities = httpRequest.Form["Activities"] ?? "",
                     Note = httpRequest.Form["Note"] ?? "",
-                    IsBroadCast = bool.TryParse(httpRequest.Form["IsBroadCast"], out bool isBroadCast) && isBroadCast,
+                    IsBroadCast = isBroadCastVal,
                     OperatorId = long.TryParse(httpRequest.Form["OperatorId"], out long operatorId) ? operatorId : (long?)null,
                     Name = httpRequest.Form["Name"],
                     Phone = httpRequest.Form["Phone"],
