@@ -3,6 +3,9 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+// Tests page through rows other tests insert, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SoldeNor.Tests
 {
     /// <summary>
